@@ -12,7 +12,7 @@ namespace KNmSIIF2BD
     {
         void Set_Appserver(string valueA, string valueB);
         /// <summary>
-        /// Returns 1 when the service rejects the login.
+        /// Returns 1 when the service rejects the login or the connection fails.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

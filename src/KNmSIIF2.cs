@@ -18,8 +18,8 @@ namespace KNmSIIF2BD
     public class KNmSIIF2 : IServiceFacade, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced on every reconnect; the previous channel is not closed here, and Dispose only
-        /// closes the channel current at that time.
+        /// Replaced on every reconnect, after the previous channel is aborted; Dispose closes the
+        /// channel current at that time.
         /// </summary>
         private IKNmSIIF2WCF com;
         /// <summary>
@@ -47,10 +47,9 @@ namespace KNmSIIF2BD
             // Rebuilds the channel from the values stored by the last Set_Appserver, then replays
             // the last login input, so both must have been called before any reconnect can work.
             Set_Appserver(g_valueA, g_valueB);
-            // A result of 1 means the service refused the login; the retry must not run against a
-            // session that is not logged in, so the error text becomes a COM error. A dropped
-            // connection during this login returns 0 from ProgramLogin and is not treated as a
-            // failure here.
+            // A result of 1 means the service refused the login or the connection failed; the retry
+            // must not run against a session that is not logged in, so the error text becomes a COM
+            // error.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -61,6 +60,8 @@ namespace KNmSIIF2BD
             g_valueB = valueB;
             // Setting the server again swaps the channel without logging in; a later ProgramLogin
             // is needed before session-bound calls.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KNmSIIF2BD.ServiceReference.IKNmSIIF2WCF>(valueA, valueB).Channel;
         }
 
@@ -77,19 +78,23 @@ namespace KNmSIIF2BD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationObjectFaultedException)
             {
+                // The channel was faulted before the call, so the delta never reached the server.
                 // Retries exactly once; a second failure from the retried call escapes this method
                 // without being turned into a COMException.
                 InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return result ?? DBNull.Value;
             }
-            catch (TimeoutException)
+            catch (CommunicationException ex)
             {
-                InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result ?? DBNull.Value;
+                // The server may already have applied the delta, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -291,17 +296,17 @@ namespace KNmSIIF2BD
             }
             catch (CommunicationException ex)
             {
-                // Connection failures do not throw; they return 0 with the error text, so callers
-                // must check p_txtError as well as the result.
+                // Connection failures do not throw; like a refused login they return 1 with the
+                // error text.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {
@@ -475,23 +480,24 @@ namespace KNmSIIF2BD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationObjectFaultedException)
             {
-                // EjecutarSQL is retried after reconnecting, so a statement may run twice when the
-                // first attempt reached the server before the connection dropped.
+                // EjecutarSQL is retried after reconnecting only when the channel was faulted before
+                // the call, so the statement never reached the server.
                 InicializaServer();
                 object[] dataOut;
                 int result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
                 pDataOUT = dataOut;
                 return result;
             }
-            catch (TimeoutException)
+            catch (CommunicationException ex)
             {
-                InicializaServer();
-                object[] dataOut;
-                int result = com.EjecutarSQL((object[])pDataIN, out dataOut, out pStError);
-                pDataOUT = dataOut;
-                return result;
+                // The statement may already have run on the server, so it is not sent again.
+                throw new COMException(ex.GetType().FullName + "  " + Message);
+            }
+            catch (TimeoutException ex)
+            {
+                throw new COMException(ex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -162,15 +162,6 @@ public class KNmSIIF2Tests : IDisposable
         DropConnection();
         int recsOut;
         Assert.Equal("5", GetRecords(5, out recsOut));
-        DropConnection();
-        object dataOut;
-        string error;
-        Assert.Equal(1, server.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
-        Assert.Equal(new object[] { "select 1" }, dataOut);
-        DropConnection();
-        int errorCount;
-        object ownerData = null;
-        Assert.Equal("delta", server.AS_ApplyUpdates("Clientes", "delta", 0, out errorCount, ref ownerData));
     }
 
     [Fact]
@@ -199,7 +190,14 @@ public class KNmSIIF2Tests : IDisposable
         Login("clave");
         DropConnection();
         string error;
-        Assert.Equal(0, server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
+        Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "delete from t" }, out dataOut, out error)).Message);
+        Login("clave");
+        DropConnection();
+        int errorCount;
+        Assert.EndsWith(Inactividad, Assert.Throws<COMException>(() => server.AS_ApplyUpdates("Clientes", "delta", 0, out errorCount, ref o)).Message);
+        Login("clave");
+        DropConnection();
+        Assert.Equal(1, server.ProgramLogin(new object[] { "ana", "clave" }, out dataOut, out error));
         Assert.NotEmpty(error);
     }
 
