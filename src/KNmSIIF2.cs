@@ -62,17 +62,16 @@ namespace KNmSIIF2BD
             // is needed before session-bound calls.
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<KNmSIIF2BD.ServiceReference.IKNmSIIF2WCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKNmSIIF2WCF>(valueA, valueB).Channel;
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             try
             {
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // COM callers get DBNull rather than a null reference when the service returns
                 // nothing.
-                return result ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (FaultException ex)
             {
@@ -84,8 +83,7 @@ namespace KNmSIIF2BD
                 // Retries exactly once; a second failure from the retried call escapes this method
                 // without being turned into a COMException.
                 InicializaServer();
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return result ?? DBNull.Value;
+                return com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData) ?? DBNull.Value;
             }
             catch (CommunicationException ex)
             {
